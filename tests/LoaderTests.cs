@@ -30,4 +30,25 @@ public class LoaderTests
             if (moved) File.Move(Dll64 + ".aside", Dll64);
         }
     }
+
+    [Fact]
+    public void WithTheDllBesideTheExeThe64BitImplementationReachesIt()
+    {
+        I_XLapiFunctions api = new C_XLapiLoader().interfaceMarshalling;
+
+        Assert.IsType<C_XLapiFunctions64>(api);
+        ReachesTheDll(api);
+    }
+
+    [Fact]
+    public void The32BitImplementationReachesItsDll()
+    {
+        ReachesTheDll(new C_XLapiFunctions32());
+    }
+
+    static void ReachesTheDll(I_XLapiFunctions api)
+    {
+        Assert.Equal(XLDefine.XL_Status.XL_SUCCESS, api.internal_dll_xlOpenDriver());
+        Assert.Equal(1UL << 2, api.internal_dll_xlGetChannelMask(0, 0, 2));
+    }
 }
