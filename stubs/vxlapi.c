@@ -41,6 +41,9 @@ static struct port *port(int portHandle)
 
 static short check(int portHandle) { return port(portHandle) ? XL_SUCCESS : XL_ERR_INVALID_PORT; }
 
+/* Gives p the open port of portHandle, or returns the invalid-port status. */
+#define OPEN_PORT struct port *p = port(portHandle); if (!p) return XL_ERR_INVALID_PORT;
+
 /* A setting that the virtual device takes on an open port. */
 #define SETTING(name, ...) short name(int portHandle, __VA_ARGS__) { return check(portHandle); }
 
@@ -54,8 +57,7 @@ static uint64_t now(void)
 /* Puts count events into the port's queue; sent gets how many fitted. */
 static short put(int portHandle, unsigned int count, const unsigned char *events, unsigned int *sent)
 {
-    struct port *p = port(portHandle);
-    if (!p) return XL_ERR_INVALID_PORT;
+    OPEN_PORT
     for (*sent = 0; *sent < count && p->level < QUEUE; ++*sent)
         memcpy(p->queue[p->level++], events + *sent * EVENT_SIZE, EVENT_SIZE);
     return XL_SUCCESS;
@@ -64,8 +66,7 @@ static short put(int portHandle, unsigned int count, const unsigned char *events
 /* Takes up to *count events out of the port's queue, oldest first; *count gets how many. */
 static short take(int portHandle, unsigned int *count, unsigned char *events)
 {
-    struct port *p = port(portHandle);
-    if (!p) return XL_ERR_INVALID_PORT;
+    OPEN_PORT
     if (*count > p->level) *count = p->level;
     memcpy(events, p->queue, *count * EVENT_SIZE);
     p->level -= *count;
@@ -76,8 +77,7 @@ static short take(int portHandle, unsigned int *count, unsigned char *events)
 /* Stores a configuration record of the port (set) or gives it back. */
 static short keep(int portHandle, size_t offset, unsigned char *config, int set)
 {
-    struct port *p = port(portHandle);
-    if (!p) return XL_ERR_INVALID_PORT;
+    OPEN_PORT
     unsigned char *stored = (unsigned char *)p + offset;
     memcpy(set ? stored : config, set ? config : stored, EVENT_SIZE);
     return XL_SUCCESS;
@@ -158,8 +158,7 @@ short xlOpenPort(int *portHandle, const char *userName, uint64_t accessMask, uin
 
 short xlClosePort(int portHandle)
 {
-    struct port *p = port(portHandle);
-    if (!p) return XL_ERR_INVALID_PORT;
+    OPEN_PORT
     p->open = 0;
     return XL_SUCCESS;
 }
@@ -180,16 +179,14 @@ short xlReceive(int portHandle, unsigned int *eventCount, unsigned char *events)
 
 short xlGetReceiveQueueLevel(int portHandle, int *level)
 {
-    struct port *p = port(portHandle);
-    if (!p) return XL_ERR_INVALID_PORT;
+    OPEN_PORT
     *level = p->level;
     return XL_SUCCESS;
 }
 
 short xlFlushReceiveQueue(int portHandle)
 {
-    struct port *p = port(portHandle);
-    if (!p) return XL_ERR_INVALID_PORT;
+    OPEN_PORT
     p->level = 0;
     return XL_SUCCESS;
 }
@@ -200,8 +197,7 @@ SETTING(xlSetTimerRate, unsigned int timerRate)
 
 short xlSetTimerRateAndChannel(int portHandle, uint64_t *timerChannelMask, unsigned int *timerRate)
 {
-    struct port *p = port(portHandle);
-    if (!p) return XL_ERR_INVALID_PORT;
+    OPEN_PORT
     *timerChannelMask &= p->accessMask;
     if (!*timerChannelMask) *timerRate = 0;
     return XL_SUCCESS;
@@ -209,16 +205,14 @@ short xlSetTimerRateAndChannel(int portHandle, uint64_t *timerChannelMask, unsig
 
 short xlResetClock(int portHandle)
 {
-    struct port *p = port(portHandle);
-    if (!p) return XL_ERR_INVALID_PORT;
+    OPEN_PORT
     p->clockStart = now();
     return XL_SUCCESS;
 }
 
 short xlGetSyncTime(int portHandle, uint64_t *time)
 {
-    struct port *p = port(portHandle);
-    if (!p) return XL_ERR_INVALID_PORT;
+    OPEN_PORT
     *time = now() - p->clockStart;
     return XL_SUCCESS;
 }
