@@ -20,19 +20,19 @@ enum { XL_SUCCESS, XL_ERR_QUEUE_IS_EMPTY, XL_ERR_INVALID_PORT, XL_ERR_WRONG_PARA
 static const char *statusNames[] = { "XL_SUCCESS", "XL_ERR_QUEUE_IS_EMPTY", "XL_ERR_INVALID_PORT", "XL_ERR_WRONG_PARAMETER", "XL_DLL_NOT_FOUND" };
 
 /* XLClass.xl_linStatPar_API */
-struct linStatPar { unsigned int LINMode; int baudrate; unsigned int LINVersion; };
+struct linStatPar { uint32_t LINMode; int baudrate; uint32_t LINVersion; };
 
 static struct port
 {
     int open;
     uint64_t accessMask, clockStart;
-    unsigned int level;
-    unsigned char queue[QUEUE][EVENT_SIZE], frConfig[EVENT_SIZE], ethConfig[EVENT_SIZE];
+    uint32_t level;
+    uint8_t queue[QUEUE][EVENT_SIZE], frConfig[EVENT_SIZE], ethConfig[EVENT_SIZE];
 } ports[PORTS];
 
-static struct appl { char name[32]; unsigned int appChannel, busType, hwType, hwIndex, hwChannel; } appls[APPL_CHANNELS];
+static struct appl { char name[32]; uint32_t appChannel, busType, hwType, hwIndex, hwChannel; } appls[APPL_CHANNELS];
 static int driverOpen, lastHandle;
-static unsigned int globalTimeSync;
+static uint32_t globalTimeSync;
 
 static struct port *port(int portHandle)
 {
@@ -44,8 +44,8 @@ static short check(int portHandle) { return port(portHandle) ? XL_SUCCESS : XL_E
 /* Gives p the open port of portHandle, or returns the invalid-port status. */
 #define OPEN_PORT struct port *p = port(portHandle); if (!p) return XL_ERR_INVALID_PORT;
 
-/* A setting that the virtual device takes on an open port. */
-#define SETTING(name, ...) short name(int portHandle, __VA_ARGS__) { return check(portHandle); }
+/* A setting that the virtual device takes on an open port: its parameters follow the access mask. */
+#define SETTING(name, ...) short name(int portHandle, uint64_t accessMask, ##__VA_ARGS__) { return check(portHandle); }
 
 static uint64_t now(void)
 {
@@ -55,7 +55,7 @@ static uint64_t now(void)
 }
 
 /* Puts count events into the port's queue; sent gets how many fitted. */
-static short put(int portHandle, unsigned int count, const unsigned char *events, unsigned int *sent)
+static short put(int portHandle, uint32_t count, const uint8_t *events, uint32_t *sent)
 {
     OPEN_PORT
     for (*sent = 0; *sent < count && p->level < QUEUE; ++*sent)
@@ -64,7 +64,7 @@ static short put(int portHandle, unsigned int count, const unsigned char *events
 }
 
 /* Takes up to *count events out of the port's queue, oldest first; *count gets how many. */
-static short take(int portHandle, unsigned int *count, unsigned char *events)
+static short take(int portHandle, uint32_t *count, uint8_t *events)
 {
     OPEN_PORT
     if (*count > p->level) *count = p->level;
@@ -75,10 +75,10 @@ static short take(int portHandle, unsigned int *count, unsigned char *events)
 }
 
 /* Stores a configuration record of the port (set) or gives it back. */
-static short keep(int portHandle, size_t offset, unsigned char *config, int set)
+static short keep(int portHandle, size_t offset, uint8_t *config, int set)
 {
     OPEN_PORT
-    unsigned char *stored = (unsigned char *)p + offset;
+    uint8_t *stored = (uint8_t *)p + offset;
     memcpy(set ? stored : config, set ? config : stored, EVENT_SIZE);
     return XL_SUCCESS;
 }
@@ -89,23 +89,23 @@ short xlOpenDriver(void) { driverOpen = 1; return XL_SUCCESS; }
 
 short xlCloseDriver(void) { driverOpen = 0; memset(ports, 0, sizeof ports); return XL_SUCCESS; }
 
-short xlGetDriverConfig(unsigned char *config)
+short xlGetDriverConfig(uint8_t *config)
 {
-    unsigned int channels = CHANNELS;
+    uint32_t channels = CHANNELS;
     memcpy(config, &channels, sizeof channels);
     return XL_SUCCESS;
 }
 
-short xlGetRemoteDriverConfig(unsigned char *config) { return xlGetDriverConfig(config); }
+short xlGetRemoteDriverConfig(uint8_t *config) { return xlGetDriverConfig(config); }
 
-static struct appl *appl(const char *appName, unsigned int appChannel, unsigned int busType)
+static struct appl *appl(const char *appName, uint32_t appChannel, uint32_t busType)
 {
     for (int i = 0; i < APPL_CHANNELS; i++)
         if (!strcmp(appls[i].name, appName) && appls[i].appChannel == appChannel && appls[i].busType == busType) return &appls[i];
     return NULL;
 }
 
-short xlSetApplConfig(const char *appName, unsigned int appChannel, unsigned int hwType, unsigned int hwIndex, unsigned int hwChannel, unsigned int busType)
+short xlSetApplConfig(const char *appName, uint32_t appChannel, uint32_t hwType, uint32_t hwIndex, uint32_t hwChannel, uint32_t busType)
 {
     struct appl *a = appl(appName, appChannel, busType);
     if (!a && !(a = appl("", 0, 0))) return XL_ERR_WRONG_PARAMETER;
@@ -114,7 +114,7 @@ short xlSetApplConfig(const char *appName, unsigned int appChannel, unsigned int
     return XL_SUCCESS;
 }
 
-short xlGetApplConfig(const char *appName, unsigned int appChannel, unsigned int *hwType, unsigned int *hwIndex, unsigned int *hwChannel, unsigned int busType)
+short xlGetApplConfig(const char *appName, uint32_t appChannel, uint32_t *hwType, uint32_t *hwIndex, uint32_t *hwChannel, uint32_t busType)
 {
     struct appl *a = appl(appName, appChannel, busType);
     if (!a) return XL_ERR_WRONG_PARAMETER;
@@ -133,9 +133,9 @@ uint64_t xlGetChannelMask(int hwType, int hwIndex, int hwChannel)
     return index < 0 ? 0 : 1ull << index;
 }
 
-short xlPopupHwConfig(const char *callSign, unsigned int waitForFinish) { return XL_SUCCESS; }
+short xlPopupHwConfig(const char *callSign, uint32_t waitForFinish) { return XL_SUCCESS; }
 
-short xlGetLicenseInfo(uint64_t channelMask, unsigned char *licInfo, unsigned int licInfoArraySize)
+short xlGetLicenseInfo(uint64_t channelMask, uint8_t *licInfo, uint32_t licInfoArraySize)
 {
     memset(licInfo, 0, licInfoArraySize);
     return XL_SUCCESS;
@@ -143,7 +143,7 @@ short xlGetLicenseInfo(uint64_t channelMask, unsigned char *licInfo, unsigned in
 
 /* Ports, channels and the receive queue */
 
-short xlOpenPort(int *portHandle, const char *userName, uint64_t accessMask, uint64_t *permissionMask, unsigned int rxQueueSize, unsigned int xlInterfaceVersion, unsigned int busType)
+short xlOpenPort(int *portHandle, const char *userName, uint64_t accessMask, uint64_t *permissionMask, uint32_t rxQueueSize, uint32_t xlInterfaceVersion, uint32_t busType)
 {
     for (int i = 0; driverOpen && i < PORTS; i++)
         if (!ports[i].open)
@@ -163,8 +163,8 @@ short xlClosePort(int portHandle)
     return XL_SUCCESS;
 }
 
-SETTING(xlActivateChannel, uint64_t accessMask, unsigned int busType, unsigned int flags)
-SETTING(xlDeactivateChannel, uint64_t accessMask)
+SETTING(xlActivateChannel, uint32_t busType, uint32_t flags)
+SETTING(xlDeactivateChannel)
 
 short xlSetNotification(int portHandle, int *handle, int queueLevel)
 {
@@ -175,7 +175,7 @@ short xlSetNotification(int portHandle, int *handle, int queueLevel)
 
 short xlSetTimerBaseNotify(int portHandle, int *handle) { return xlSetNotification(portHandle, handle, 0); }
 
-short xlReceive(int portHandle, unsigned int *eventCount, unsigned char *events) { return take(portHandle, eventCount, events); }
+short xlReceive(int portHandle, uint32_t *eventCount, uint8_t *events) { return take(portHandle, eventCount, events); }
 
 short xlGetReceiveQueueLevel(int portHandle, int *level)
 {
@@ -193,9 +193,9 @@ short xlFlushReceiveQueue(int portHandle)
 
 /* Time and timers: a port's clock counts nanoseconds from its opening or its last reset. */
 
-SETTING(xlSetTimerRate, unsigned int timerRate)
+short xlSetTimerRate(int portHandle, uint32_t timerRate) { return check(portHandle); }
 
-short xlSetTimerRateAndChannel(int portHandle, uint64_t *timerChannelMask, unsigned int *timerRate)
+short xlSetTimerRateAndChannel(int portHandle, uint64_t *timerChannelMask, uint32_t *timerRate)
 {
     OPEN_PORT
     *timerChannelMask &= p->accessMask;
@@ -217,9 +217,9 @@ short xlGetSyncTime(int portHandle, uint64_t *time)
     return XL_SUCCESS;
 }
 
-SETTING(xlGenerateSyncPulse, uint64_t accessMask)
+SETTING(xlGenerateSyncPulse)
 
-short xlSetGlobalTimeSync(unsigned int newValue, unsigned int *previousValue)
+short xlSetGlobalTimeSync(uint32_t newValue, uint32_t *previousValue)
 {
     *previousValue = globalTimeSync;
     globalTimeSync = newValue;
@@ -234,45 +234,46 @@ const char *xlGetErrorString(short status)
 }
 
 /* The event's bytes in hexadecimal. */
-const char *xlGetEventString(const unsigned char *event)
+const char *xlGetEventString(const uint8_t *event)
 {
     static char text[2 * EVENT_SIZE + 1];
     for (int i = 0; i < EVENT_SIZE; i++) sprintf(text + 2 * i, "%02X", event[i]);
     return text;
 }
 
-const char *xlCanGetEventString(const unsigned char *event) { return xlGetEventString(event); }
+const char *xlCanGetEventString(const uint8_t *event) { return xlGetEventString(event); }
 
 /* CAN and CAN FD */
 
-SETTING(xlCanSetChannelOutput, uint64_t accessMask, unsigned char mode)
-SETTING(xlCanSetChannelMode, uint64_t accessMask, unsigned int tx, unsigned int txRq)
-SETTING(xlCanSetReceiveMode, unsigned char errorFrame, unsigned char chipState)
-SETTING(xlCanSetChannelTransceiver, uint64_t accessMask, int type, int lineMode, int resNet)
-SETTING(xlCanSetChannelParams, uint64_t accessMask, unsigned char *chipParams)
-SETTING(xlCanSetChannelParamsC200, uint64_t accessMask, unsigned char btr0, unsigned char btr1)
-SETTING(xlCanSetChannelBitrate, uint64_t accessMask, unsigned int bitrate)
-SETTING(xlCanSetChannelAcceptance, uint64_t accessMask, unsigned int code, unsigned int mask, unsigned int idRange)
-SETTING(xlCanAddAcceptanceRange, uint64_t accessMask, unsigned int first_id, unsigned int last_id)
-SETTING(xlCanRemoveAcceptanceRange, uint64_t accessMask, unsigned int first_id, unsigned int last_id)
-SETTING(xlCanResetAcceptance, uint64_t accessMask, unsigned int idRange)
-SETTING(xlCanRequestChipState, uint64_t accessMask)
-SETTING(xlCanFlushTransmitQueue, uint64_t accessMask)
-SETTING(xlCanFdSetConfiguration, uint64_t accessMask, unsigned char *pCanFdConf)
+SETTING(xlCanSetChannelOutput, uint8_t mode)
+SETTING(xlCanSetChannelMode, uint32_t tx, uint32_t txRq)
+SETTING(xlCanSetChannelTransceiver, int type, int lineMode, int resNet)
+SETTING(xlCanSetChannelParams, uint8_t *chipParams)
+SETTING(xlCanSetChannelParamsC200, uint8_t btr0, uint8_t btr1)
+SETTING(xlCanSetChannelBitrate, uint32_t bitrate)
+SETTING(xlCanSetChannelAcceptance, uint32_t code, uint32_t mask, uint32_t idRange)
+SETTING(xlCanAddAcceptanceRange, uint32_t first_id, uint32_t last_id)
+SETTING(xlCanRemoveAcceptanceRange, uint32_t first_id, uint32_t last_id)
+SETTING(xlCanResetAcceptance, uint32_t idRange)
+SETTING(xlCanRequestChipState)
+SETTING(xlCanFlushTransmitQueue)
+SETTING(xlCanFdSetConfiguration, uint8_t *pCanFdConf)
 
-short xlCanTransmit(int portHandle, uint64_t accessMask, unsigned int *messageCount, const unsigned char *messages)
+short xlCanSetReceiveMode(int portHandle, uint8_t errorFrame, uint8_t chipState) { return check(portHandle); }
+
+short xlCanTransmit(int portHandle, uint64_t accessMask, uint32_t *messageCount, const uint8_t *messages)
 {
     return put(portHandle, *messageCount, messages, messageCount);
 }
 
-short xlCanTransmitEx(int portHandle, uint64_t accessMask, unsigned int msgCount, unsigned int *messageCountSent, const unsigned char *messages)
+short xlCanTransmitEx(int portHandle, uint64_t accessMask, uint32_t msgCount, uint32_t *messageCountSent, const uint8_t *messages)
 {
     return put(portHandle, msgCount, messages, messageCountSent);
 }
 
-short xlCanReceive(int portHandle, unsigned char *event)
+short xlCanReceive(int portHandle, uint8_t *event)
 {
-    unsigned int count = 1;
+    uint32_t count = 1;
     return take(portHandle, &count, event);
 }
 
@@ -284,78 +285,78 @@ short xlLinSetChannelParams(int portHandle, uint64_t accessMask, struct linStatP
     return status || linStatPar.baudrate > 0 ? status : XL_ERR_WRONG_PARAMETER;
 }
 
-SETTING(xlLinSetDLC, uint64_t accessMask, unsigned char *DLC)
-SETTING(xlLinSetChecksum, uint64_t accessMask, unsigned char *checksum)
-SETTING(xlLinSetSlave, uint64_t accessMask, unsigned char linId, unsigned char *data, unsigned char dlc, unsigned short checksum)
-SETTING(xlLinSendRequest, uint64_t accessMask, unsigned char linId, unsigned int flags)
-SETTING(xlLinWakeUp, uint64_t accessMask)
-SETTING(xlLinSetSleepMode, uint64_t accessMask, unsigned int flags, unsigned char linId)
-SETTING(xlLinSwitchSlave, uint64_t accessMask, unsigned char linId, unsigned int mode)
+SETTING(xlLinSetDLC, uint8_t *DLC)
+SETTING(xlLinSetChecksum, uint8_t *checksum)
+SETTING(xlLinSetSlave, uint8_t linId, uint8_t *data, uint8_t dlc, uint16_t checksum)
+SETTING(xlLinSendRequest, uint8_t linId, uint32_t flags)
+SETTING(xlLinWakeUp)
+SETTING(xlLinSetSleepMode, uint32_t flags, uint8_t linId)
+SETTING(xlLinSwitchSlave, uint8_t linId, uint32_t mode)
 
 /* FlexRay */
 
-short xlFrSetConfiguration(int portHandle, uint64_t accessMask, unsigned char *config)
+short xlFrSetConfiguration(int portHandle, uint64_t accessMask, uint8_t *config)
 {
     return keep(portHandle, offsetof(struct port, frConfig), config, 1);
 }
 
-short xlFrGetChannelConfiguration(int portHandle, uint64_t accessMask, unsigned char *config)
+short xlFrGetChannelConfiguration(int portHandle, uint64_t accessMask, uint8_t *config)
 {
     return keep(portHandle, offsetof(struct port, frConfig), config, 0);
 }
 
-SETTING(xlFrSetMode, uint64_t accessMask, unsigned char *frMode)
-SETTING(xlFrInitStartupAndSync, uint64_t accessMask, unsigned char *eventBuffer)
-SETTING(xlFrSetupSymbolWindow, uint64_t accessMask, unsigned int frChannel, unsigned int symbolWindowMask)
-SETTING(xlFrActivateSpy, uint64_t accessMask, unsigned int mode)
-SETTING(xlFrSetTransceiverMode, uint64_t accessMask, unsigned int frChannel, unsigned int mode)
-SETTING(xlFrSendSymbolWindow, uint64_t accessMask, unsigned int symbolWindow)
-SETTING(xlFrSetAcceptanceFilter, uint64_t accessMask, unsigned char *pAcceptanceFilter)
+SETTING(xlFrSetMode, uint8_t *frMode)
+SETTING(xlFrInitStartupAndSync, uint8_t *eventBuffer)
+SETTING(xlFrSetupSymbolWindow, uint32_t frChannel, uint32_t symbolWindowMask)
+SETTING(xlFrActivateSpy, uint32_t mode)
+SETTING(xlFrSetTransceiverMode, uint32_t frChannel, uint32_t mode)
+SETTING(xlFrSendSymbolWindow, uint32_t symbolWindow)
+SETTING(xlFrSetAcceptanceFilter, uint8_t *pAcceptanceFilter)
 
-short xlFrTransmit(int portHandle, uint64_t accessMask, const unsigned char *event)
+short xlFrTransmit(int portHandle, uint64_t accessMask, const uint8_t *event)
 {
-    unsigned int sent;
+    uint32_t sent;
     return put(portHandle, 1, event, &sent);
 }
 
-short xlFrReceive(int portHandle, unsigned char *event) { return xlCanReceive(portHandle, event); }
+short xlFrReceive(int portHandle, uint8_t *event) { return xlCanReceive(portHandle, event); }
 
 /* Digital and analog IO */
 
-SETTING(xlDAIOSetAnalogParameters, uint64_t accessMask, unsigned int inputMask, unsigned int outputMask, unsigned int highRangeMask)
-SETTING(xlDAIOSetAnalogOutput, uint64_t accessMask, unsigned int analogLine1, unsigned int analogLine2, unsigned int analogLine3, unsigned int analogLine4)
-SETTING(xlDAIOSetAnalogTrigger, uint64_t accessMask, unsigned int triggerMask, unsigned int triggerLevel, unsigned int triggerEventMode)
-SETTING(xlDAIOSetDigitalParameters, uint64_t accessMask, unsigned int inputMask, unsigned int outputMask)
-SETTING(xlDAIOSetDigitalOutput, uint64_t accessMask, unsigned int outputMask, unsigned int valuePattern)
-SETTING(xlDAIOSetPWMOutput, uint64_t accessMask, unsigned int frequency, unsigned int value)
-SETTING(xlDAIOSetMeasurementFrequency, uint64_t accessMask, unsigned int measurementInterval)
-SETTING(xlDAIORequestMeasurement, uint64_t accessMask)
-SETTING(xlIoSetTriggerMode, uint64_t accessMask, unsigned char *pxlDaioTriggerMode)
-SETTING(xlIoSetDigitalOutput, uint64_t accessMask, unsigned char *pxlDaioDigitalParams)
-SETTING(xlIoConfigurePorts, uint64_t accessMask, unsigned char *pxlDaioSetPort)
-SETTING(xlIoSetDigInThreshold, uint64_t accessMask, unsigned int level)
-SETTING(xlIoSetDigOutLevel, uint64_t accessMask, unsigned int level)
-SETTING(xlIoStartSampling, uint64_t accessMask, unsigned int portTypeMask)
-SETTING(xlIoSetAnalogOutput, uint64_t accessMask, unsigned char *pxlDaioAnalogParams)
+SETTING(xlDAIOSetAnalogParameters, uint32_t inputMask, uint32_t outputMask, uint32_t highRangeMask)
+SETTING(xlDAIOSetAnalogOutput, uint32_t analogLine1, uint32_t analogLine2, uint32_t analogLine3, uint32_t analogLine4)
+SETTING(xlDAIOSetAnalogTrigger, uint32_t triggerMask, uint32_t triggerLevel, uint32_t triggerEventMode)
+SETTING(xlDAIOSetDigitalParameters, uint32_t inputMask, uint32_t outputMask)
+SETTING(xlDAIOSetDigitalOutput, uint32_t outputMask, uint32_t valuePattern)
+SETTING(xlDAIOSetPWMOutput, uint32_t frequency, uint32_t value)
+SETTING(xlDAIOSetMeasurementFrequency, uint32_t measurementInterval)
+SETTING(xlDAIORequestMeasurement)
+SETTING(xlIoSetTriggerMode, uint8_t *pxlDaioTriggerMode)
+SETTING(xlIoSetDigitalOutput, uint8_t *pxlDaioDigitalParams)
+SETTING(xlIoConfigurePorts, uint8_t *pxlDaioSetPort)
+SETTING(xlIoSetDigInThreshold, uint32_t level)
+SETTING(xlIoSetDigOutLevel, uint32_t level)
+SETTING(xlIoStartSampling, uint32_t portTypeMask)
+SETTING(xlIoSetAnalogOutput, uint8_t *pxlDaioAnalogParams)
 
 /* Ethernet */
 
-SETTING(xlEthTwinkleStatusLed, uint64_t accessMask, unsigned short userHandle)
-SETTING(xlEthSetBypass, uint64_t accessMask, unsigned short userHandle, unsigned int mode)
+SETTING(xlEthTwinkleStatusLed, uint16_t userHandle)
+SETTING(xlEthSetBypass, uint16_t userHandle, uint32_t mode)
 
-short xlEthSetConfig(int portHandle, uint64_t accessMask, unsigned short userHandle, unsigned char *config)
+short xlEthSetConfig(int portHandle, uint64_t accessMask, uint16_t userHandle, uint8_t *config)
 {
     return keep(portHandle, offsetof(struct port, ethConfig), config, 1);
 }
 
-short xlEthGetConfig(int portHandle, uint64_t accessMask, unsigned short userHandle, unsigned char *config)
+short xlEthGetConfig(int portHandle, uint64_t accessMask, uint16_t userHandle, uint8_t *config)
 {
     return keep(portHandle, offsetof(struct port, ethConfig), config, 0);
 }
 
-short xlEthTransmit(int portHandle, uint64_t accessMask, unsigned short userHandle, const unsigned char *event)
+short xlEthTransmit(int portHandle, uint64_t accessMask, uint16_t userHandle, const uint8_t *event)
 {
     return xlFrTransmit(portHandle, accessMask, event);
 }
 
-short xlEthReceive(int portHandle, unsigned char *event) { return xlCanReceive(portHandle, event); }
+short xlEthReceive(int portHandle, uint8_t *event) { return xlCanReceive(portHandle, event); }
