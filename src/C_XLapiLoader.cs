@@ -38,9 +38,6 @@ namespace vxlapi_NET
         ///<summary>
         internal C_XLapiLoader()
         {
-            // This exception is built but never thrown.
-            System.Exception exceptDLLnotFound = new System.Exception("XL_DLL_NOT_FOUND");
-
             // IntPtr.Size is 8 only in a 64-bit process, so this follows the process bitness, not
             // the OS; a 32-bit process on 64-bit Windows loads vxlapi.dll.
             if (IntPtr.Size == 8)
