@@ -6,20 +6,21 @@ using vxlapi_NET;
 using Xunit;
 using static vxlapi_NET.XLDefine.XL_Status;
 
-// Each job as the library joins it: through C_XLapiLoader, on the stand-in for the native DLL, with
-// the driver open and a port open on channels 0 and 1.
-public class JobTests : IDisposable
+// The functions of I_XLapiFunctions, group by group, as the library joins them: through
+// C_XLapiLoader, on the stand-in for the native DLL, with the driver open and a port open on
+// channels 0 and 1.
+public class XLapiFunctionsTests : IDisposable
 {
     const ulong Mask = 3;
     const int EventSize = 32;
     readonly I_XLapiFunctions api = new C_XLapiLoader().interfaceMarshalling;
     readonly int port = -1;
 
-    public JobTests()
+    public XLapiFunctionsTests()
     {
         ulong permissionMask = 0;
         api.internal_dll_xlOpenDriver();
-        Assert.Equal(XL_SUCCESS, api.internal_dll_xlOpenPort(ref port, "JobTests", Mask, ref permissionMask, 256, 3, 1));
+        Assert.Equal(XL_SUCCESS, api.internal_dll_xlOpenPort(ref port, "XLapiFunctionsTests", Mask, ref permissionMask, 256, 3, 1));
     }
 
     public void Dispose() => api.internal_dll_xlCloseDriver();
@@ -49,8 +50,8 @@ public class JobTests : IDisposable
         Assert.Equal(0UL, api.internal_dll_xlGetChannelMask(0, 1, 0));
 
         uint hwType = 0, hwIndex = 7, hwChannel = 0;
-        api.internal_dll_xlSetApplConfig("JobTests", 1, 5, 0, 1, 1);
-        Assert.Equal(XL_SUCCESS, api.internal_dll_xlGetApplConfig("JobTests", 1, ref hwType, ref hwIndex, ref hwChannel, 1));
+        api.internal_dll_xlSetApplConfig("XLapiFunctionsTests", 1, 5, 0, 1, 1);
+        Assert.Equal(XL_SUCCESS, api.internal_dll_xlGetApplConfig("XLapiFunctionsTests", 1, ref hwType, ref hwIndex, ref hwChannel, 1));
         Assert.Equal(new uint[] { 5, 0, 1 }, new[] { hwType, hwIndex, hwChannel });
 
         byte[] config = new byte[64], remoteConfig = new byte[64], licence = { 1, 2, 3 };
@@ -69,7 +70,7 @@ public class JobTests : IDisposable
         int other = -1, notification = 0, timerNotification = 0, level = 0;
         ulong permissionMask = 0;
         uint count = 2, received = 1;
-        api.internal_dll_xlOpenPort(ref other, "JobTests", 4, ref permissionMask, 256, 3, 1);
+        api.internal_dll_xlOpenPort(ref other, "XLapiFunctionsTests", 4, ref permissionMask, 256, 3, 1);
         Assert.NotEqual(port, other);
         Assert.Equal(4UL, permissionMask);
         api.internal_dll_xlSetNotification(port, ref notification, 1);
@@ -204,7 +205,7 @@ public class JobTests : IDisposable
         api.internal_dll_xlClosePort(port);
         Assert.Equal(XL_ERR_INVALID_PORT, api.internal_dll_xlClosePort(port));
         api.internal_dll_xlCloseDriver();
-        Assert.Equal(XL_ERR_INVALID_PORT, api.internal_dll_xlOpenPort(ref otherPort, "JobTests", Mask, ref permissionMask, 256, 3, 1));
+        Assert.Equal(XL_ERR_INVALID_PORT, api.internal_dll_xlOpenPort(ref otherPort, "XLapiFunctionsTests", Mask, ref permissionMask, 256, 3, 1));
     }
 
     [Fact]
